@@ -11,6 +11,8 @@ using KSoCodiaBD.ServiceReference;
 
 namespace AppServer
 {
+    // Without this, Mono's WCF sends every fault with a generic text in place of the reason thrown.
+    [ServiceBehavior(IncludeExceptionDetailInFaults = true)]
     public class Server : IKSoCodiaWCF
     {
         /// <summary>Data packets by provider name, one store for all sessions.</summary>
@@ -103,7 +105,7 @@ namespace AppServer
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Log("ProgramLogin", pDataIN);
+            Log("ProgramLogin", (object)pDataIN);
             var user = (string)pDataIN[0];
             if (string.IsNullOrEmpty(user))
             {
@@ -118,7 +120,7 @@ namespace AppServer
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
         {
-            Log("Generic", pDataIN);
+            Log("Generic", (object)pDataIN);
             pDataOUT = pDataIN;
             return pDataIN.Length;
         }
@@ -142,18 +144,18 @@ namespace AppServer
 
         public int GenerarRMT(object[] pDataIN)
         {
-            Log("GenerarRMT", pDataIN);
+            Log("GenerarRMT", (object)pDataIN);
             return pDataIN.Length;
         }
 
         public void AsignaEmpresa(object[] pDataIN)
         {
-            Log("AsignaEmpresa", pDataIN);
+            Log("AsignaEmpresa", (object)pDataIN);
         }
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Log("EjecutarSQL", pDataIN);
+            Log("EjecutarSQL", (object)pDataIN);
             var statement = (string)pDataIN[0];
             if (string.IsNullOrEmpty(statement))
             {
