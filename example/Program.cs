@@ -10,6 +10,7 @@ class Program
     static string Show(object value)
     {
         var array = value as object[];
+        if (value is DBNull) return "DBNull";
         return array == null ? value + "" : "{" + string.Join(", ", array.Select(Show)) + "}";
     }
 
@@ -44,7 +45,7 @@ class Program
         int errorCount, recsOut;
         object ownerData = "owner", sqlParams = "activo = 1";
         var packet = new byte[] { 1, 2, 3, 4 };
-        Console.WriteLine("AS_ApplyUpdates: " + appServer.AS_ApplyUpdates("clientes", packet, 0, out errorCount, ref ownerData) + " errors " + errorCount);
+        Console.WriteLine("AS_ApplyUpdates: " + Show(appServer.AS_ApplyUpdates("clientes", packet, 0, out errorCount, ref ownerData)) + " errors " + errorCount);
         appServer.AS_Execute("clientes", "update clientes set activo = 1", ref sqlParams, ref ownerData);
         Console.WriteLine("AS_Execute: sent update clientes set activo = 1");
         Console.WriteLine("AS_GetProviderNames: " + appServer.AS_GetProviderNames());
