@@ -145,6 +145,7 @@ public class KSoCodiaTests : IDisposable
         Assert.Equal("clientes,pedidos", codia.AS_GetProviderNames());
         Assert.Equal("dueño", codia.AS_GetParams("clientes", ref owner));
         Assert.Equal(new byte[] { 1, 2, 3 }, codia.AS_GetRecords("clientes", -1, out recsOut, 0, "select", ref sqlParams, ref owner));
+        Assert.Equal("", sqlParams);
         Assert.Equal("fila", codia.AS_RowRequest("clientes", "fila", 0, ref owner));
         Assert.Equal("dato", codia.AS_DataRequest("clientes", new object[] { "dato", "otro" }));
     }
