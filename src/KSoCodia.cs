@@ -40,9 +40,9 @@ namespace KSoCodiaBD
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         /// <summary>
-        /// Forwards to the server and retries once after a reconnect on CommunicationException or
-        /// TimeoutException; a failure in that retry is not caught here and reaches the client
-        /// unwrapped.
+        /// Forwards to the server and retries once after a reconnect on CommunicationException; a
+        /// failure in that retry is not caught here and reaches the client unwrapped. On
+        /// TimeoutException it reconnects but does not resend, as the server may have applied the delta.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -79,18 +79,10 @@ namespace KSoCodiaBD
                 }
 
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                v = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (v == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return v;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -99,7 +91,7 @@ namespace KSoCodiaBD
         }
 
         /// <summary>
-        /// Like AS_ApplyUpdates, this retries once on connection loss or timeout.
+        /// Retries once on connection loss or timeout.
         /// </summary>
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
@@ -331,9 +323,7 @@ namespace KSoCodiaBD
             }
             catch (TimeoutException ex)
             {
-                p_data_out = 0;
-                p_txtError = ex.Message;
-                return 0;
+                throw new COMException(ex.Message);
             }
 
             catch (Exception ex)
@@ -516,8 +506,8 @@ namespace KSoCodiaBD
         }
 
         /// <summary>
-        /// Retries once after reconnecting, re-casting the input each time; a failure in the retry
-        /// escapes unwrapped.
+        /// Retries once after reconnecting on connection loss, re-casting the input each time; a
+        /// failure in the retry escapes unwrapped. A timeout reconnects but does not run the statement again.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -542,14 +532,10 @@ namespace KSoCodiaBD
                 pDataOUT = pDataOut;
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] pDataIn = (object[])pDataIN;
-                object[] pDataOut;
-                var result = com.EjecutarSQL(pDataIn, out pDataOut, out pStError);
-                pDataOUT = pDataOut;
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -566,7 +552,7 @@ namespace KSoCodiaBD
         private void InicializaServer()
         {
             Set_Appserver(this.g_valueA, this.g_valueB);
-            // ProgramLogin here can itself throw COMException on fault or communication failure,
+            // ProgramLogin here can itself throw COMException on fault, communication failure or timeout,
             // which ends the retry attempt.
             if (ProgramLogin(this.g_data_in, out g_data_out, out this.g_Txterror) != 0)
             {

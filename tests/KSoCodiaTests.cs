@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using AppServer;
@@ -52,6 +53,14 @@ public class KSoCodiaTests : IDisposable
         host = Server.Open(port);
     }
 
+    // The next call answers after the channel's timeout.
+    private void SlowNextCall()
+    {
+        var channel = (IContextChannel)typeof(KSoCodia).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(codia);
+        channel.OperationTimeout = TimeSpan.FromMilliseconds(500);
+        Server.Delay = 2000;
+    }
+
     // One test a job.
 
     [Fact]
@@ -74,6 +83,8 @@ public class KSoCodiaTests : IDisposable
         var data = (object[])dataOut;
         Assert.Equal("ana", data[0]);
         Assert.False(string.IsNullOrEmpty((string)data[1]));
+        SlowNextCall();
+        Assert.Throws<COMException>(() => codia.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
     }
 
     [Fact]
@@ -132,6 +143,8 @@ public class KSoCodiaTests : IDisposable
         string error;
         Assert.Equal(0, codia.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
         Assert.Equal(new object[] { "select 1" }, (object[])dataOut);
+        SlowNextCall();
+        Assert.Throws<COMException>(() => codia.EjecutarSQL(new object[] { "select 2" }, out dataOut, out error));
     }
 
     [Fact]
@@ -159,6 +172,8 @@ public class KSoCodiaTests : IDisposable
         codia.AS_ApplyUpdates("clientes", new byte[] { 5, 6 }, 0, out errorCount, ref owner);
         Assert.Equal(0, errorCount);
         Assert.Equal(new byte[] { 5, 6 }, Server.Packets["clientes"]);
+        SlowNextCall();
+        Assert.Throws<COMException>(() => codia.AS_ApplyUpdates("clientes", new byte[] { 7 }, 0, out errorCount, ref owner));
         codia.AS_Execute("clientes", "update clientes", ref sqlParams, ref owner);
         Assert.Equal(new object[] { "clientes", "update clientes", "activo", "dueño" }, Server.Received["AS_Execute"]);
     }

@@ -21,6 +21,9 @@ namespace AppServer
         /// <summary>What the last call of each operation received, by operation name.</summary>
         public static readonly ConcurrentDictionary<string, object[]> Received = new ConcurrentDictionary<string, object[]>();
 
+        /// <summary>Milliseconds that the next call waits before it answers, so that a test can make the client time out.</summary>
+        public static int Delay;
+
         public static void Main(string[] args)
         {
             Open(int.Parse(args[0]));
@@ -44,6 +47,7 @@ namespace AppServer
         {
             Received[operation] = values;
             Console.WriteLine(operation + " " + string.Join(" ", values.Select(Describe)));
+            Thread.Sleep(Interlocked.Exchange(ref Delay, 0));
         }
 
         private static string Describe(object value)
