@@ -566,13 +566,17 @@ namespace KSoCodiaBD
         }
 
         /// <summary>
-        /// Replaces the channel without closing the previous one, and saves both values for later
+        /// Aborts the previous channel, if any, opens a new one, and saves both values for later
         /// reconnects.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)this.com).Abort();
+            }
             com = new ServiceWrapper<IKSoCodiaWCF>(valueA, valueB).Channel;
         }
 
