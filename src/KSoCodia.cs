@@ -30,8 +30,8 @@ namespace KSoCodiaBD
         /// Endpoint arguments from the last Set_Appserver call, replayed by InicializaServer to
         /// build a fresh channel.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// User-facing Spanish text reused for communication and timeout failures instead of the
@@ -551,7 +551,7 @@ namespace KSoCodiaBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(this.g_valueA, this.g_valueB);
+            Set_Appserver(this.g_host, this.g_port);
             // ProgramLogin here can itself throw COMException on fault, communication failure or timeout,
             // which ends the retry attempt.
             if (ProgramLogin(this.g_data_in, out g_data_out, out this.g_Txterror) != 0)
@@ -571,8 +571,8 @@ namespace KSoCodiaBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_host = valueA;
+            this.g_port = valueB;
             if (com != null)
             {
                 ((IClientChannel)this.com).Abort();
