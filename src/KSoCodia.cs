@@ -307,9 +307,8 @@ namespace KSoCodiaBD
                 // Storing must happen before the cast; if p_data_in is not an object[],
                 // InvalidCastException is raised after the value is stored.
                 this.g_data_in = p_data_in;
-                var data_in = (object[])p_data_in;
                 object[] data_out;
-                var result = com.ProgramLogin(data_in, out data_out, out p_txtError);
+                var result = com.ProgramLogin((object[])p_data_in, out data_out, out p_txtError);
                 p_data_out = data_out; 
                 return result;
             }
@@ -428,9 +427,8 @@ namespace KSoCodiaBD
         {
             try
             {
-                object[] pArrProg = (object[])pArrPrograma;
                 object[] pDataOut;
-                com.BuscarPathProgramaArreglo(pArrProg, pStParams, pStTipUsua, pStCodUsua, out pDataOut);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOut);
                 pDataOUT = pDataOut;
             }
             catch (FaultException ex)
@@ -458,9 +456,7 @@ namespace KSoCodiaBD
         {
             try
             {
-                object[] pDatIN = (object[])pDataIN;
-                var result = com.GenerarRMT(pDatIN);
-                return result;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -484,8 +480,7 @@ namespace KSoCodiaBD
         {
             try
             {
-                object[] pDatIN = (object[])pDataIN;
-                com.AsignaEmpresa(pDatIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -513,9 +508,8 @@ namespace KSoCodiaBD
         {
             try
             {
-                object[] pDataIn = (object[])pDataIN;
                 object[] pDataOut;
-                var result = com.EjecutarSQL(pDataIn, out pDataOut, out pStError);
+                var result = com.EjecutarSQL((object[])pDataIN, out pDataOut, out pStError);
                 pDataOUT = pDataOut;
                 return result;
             }
@@ -526,9 +520,8 @@ namespace KSoCodiaBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] pDataIn = (object[])pDataIN;
                 object[] pDataOut;
-                var result = com.EjecutarSQL(pDataIn, out pDataOut, out pStError);
+                var result = com.EjecutarSQL((object[])pDataIN, out pDataOut, out pStError);
                 pDataOUT = pDataOut;
                 return result;
             }
