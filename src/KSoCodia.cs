@@ -106,9 +106,8 @@ namespace KSoCodiaBD
                 Params = "";
             }
             object[] parms;
-            // The DBNull test is always true once the first test passes; any non-array value,
-            // including a single scalar, is wrapped as a one-element array.
-            if (Params is object[] && !(Params is DBNull))
+            // Any non-array value, including a single scalar, is wrapped as a one-element array.
+            if (Params is object[])
             {
                 parms = (object[])Params;
             }
